@@ -60,6 +60,18 @@ public class GeometryAlgorithmTests
     }
 
     [Fact]
+    public void Tolerance_IsAPlainDistanceWhateverTheSegmentLength()
+    {
+        Assert.True(GeometryAlgorithm.PointOnSegment2D(new(5, 0.0005), new(0, 0), new(10, 0), 0.001));
+        Assert.False(GeometryAlgorithm.PointOnSegment2D(new(0.05, 0.005), new(0, 0), new(0.1, 0), 0.001));
+
+        var crossing = Assert.Single(GeometryAlgorithm.SegmentIntersections2D(
+            new(0, 0), new(10000, 3000), new(0, 7000), new(9000, 0), 1e-9));
+        Assert.Equal(630000.0 / 97, crossing.X, 6);
+        Assert.Equal(189000.0 / 97, crossing.Y, 6);
+    }
+
+    [Fact]
     public void DistanceAlongWall_IsSignedProjection()
     {
         Point2D start = new(1, 1), dir = new(0, 1);

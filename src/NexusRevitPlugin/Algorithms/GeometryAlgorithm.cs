@@ -76,18 +76,17 @@ public static class GeometryAlgorithm
     public static bool PointOnSegment2D(Point2D pt, Point2D a, Point2D b, double tol)
     {
         double dx = b.X - a.X, dy = b.Y - a.Y;
+        double len = Math.Sqrt(dx * dx + dy * dy);
 
-        // The cross product is scaled by the segment length, so this tolerance is not a plain
-        // distance.
-        double cross = (pt.X - a.X) * dy - (pt.Y - a.Y) * dx;
+        // Both products are divided by the segment length, so tol is a plain distance.
+        double cross = ((pt.X - a.X) * dy - (pt.Y - a.Y) * dx) / len;
         if (Math.Abs(cross) > tol) return false;
 
-        double dot = (pt.X - a.X) * dx + (pt.Y - a.Y) * dy;
+        double dot = ((pt.X - a.X) * dx + (pt.Y - a.Y) * dy) / len;
         if (dot < -tol) return false;
 
-        double lenSq = dx * dx + dy * dy;
-        // A dot product greater than lenSq means pt projects beyond b.
-        return dot - lenSq <= tol;
+        // A position along the segment greater than len means pt projects beyond b.
+        return dot - len <= tol;
     }
 
     /// <summary>
