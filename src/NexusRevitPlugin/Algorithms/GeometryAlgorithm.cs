@@ -76,7 +76,7 @@ public static class GeometryAlgorithm
     public static bool PointOnSegment2D(Point2D pt, Point2D a, Point2D b, double tol)
     {
         double dx = b.X - a.X, dy = b.Y - a.Y;
-        double len = Math.Sqrt(dx * dx + dy * dy);
+        double len = a.DistanceTo(b);
 
         // Both products are divided by the segment length, so tol is a plain distance.
         double cross = ((pt.X - a.X) * dy - (pt.Y - a.Y) * dx) / len;
