@@ -64,6 +64,8 @@ public class GeometryAlgorithmTests
     {
         Assert.True(GeometryAlgorithm.PointOnSegment2D(new(5, 0.0005), new(0, 0), new(10, 0), 0.001));
         Assert.False(GeometryAlgorithm.PointOnSegment2D(new(0.05, 0.005), new(0, 0), new(0.1, 0), 0.001));
+        Assert.Empty(GeometryAlgorithm.SegmentIntersections2D(
+            new(0, 0), new(0.1, 0), new(0, 0.005), new(0.1, 0.005), 0.001));
 
         var crossing = Assert.Single(GeometryAlgorithm.SegmentIntersections2D(
             new(0, 0), new(10000, 3000), new(0, 7000), new(9000, 0), 1e-9));
