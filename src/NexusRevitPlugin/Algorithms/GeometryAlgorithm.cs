@@ -107,11 +107,11 @@ public static class GeometryAlgorithm
         // Below this threshold the lines are treated as parallel or collinear.
         if (Math.Abs(denom) > 1e-9)
         {
-            // These are the x and y of the infinite-line intersection, not parametric positions.
-            double t = ((x1 * y2 - y1 * x2) * (x3 - x4) - (x1 - x2) * (x3 * y4 - y3 * x4)) / denom;
-            double u = ((x1 * y2 - y1 * x2) * (y3 - y4) - (y1 - y2) * (x3 * y4 - y3 * x4)) / denom;
+            // The x and y of the point where the two infinite lines cross.
+            double px = ((x1 * y2 - y1 * x2) * (x3 - x4) - (x1 - x2) * (x3 * y4 - y3 * x4)) / denom;
+            double py = ((x1 * y2 - y1 * x2) * (y3 - y4) - (y1 - y2) * (x3 * y4 - y3 * x4)) / denom;
 
-            var pt = new Point2D(t, u);
+            var pt = new Point2D(px, py);
             // The point must lie within both segments, not just on the extended lines.
             if (PointOnSegment2D(pt, a1, a2, tol) && PointOnSegment2D(pt, b1, b2, tol))
                 results.Add(pt);
