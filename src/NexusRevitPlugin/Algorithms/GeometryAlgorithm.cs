@@ -125,7 +125,7 @@ public static class GeometryAlgorithm
                 if (PointOnSegment2D(p, a1, a2, tol) && PointOnSegment2D(p, b1, b2, tol)
                     && !results.Any(r => PointsCloseXY(p, r, tol)))
                 {
-                    results.Add(new Point2D(p.X, p.Y));
+                    results.Add(p);
                 }
             }
         }
